@@ -27,6 +27,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager
                 services.TryAddSingleton<INetworkConnectionChecker, NetworkConnectionChecker>();
                 services.TryAddSingleton<IProjectTypeHelper, SaProjectTypeHelper>();
                 services.TryAddSingleton<IPartialFileManager, PartialFileManager>();
+                services.TryAddSingleton<IHttpClientFactoryExtn, HttpClientFactoryExtn>();
                 // The name must match the one HttpClientFactoryExtn passes to CreateClient; a
                 // different spelling gives a default client without this handler or its
                 // certificate check.
