@@ -1,0 +1,115 @@
+using Microsoft.Extensions.DependencyInjection;
+using System.Net;
+using Xunit;
+
+namespace Torritix.SupportAssist.Client.DownloadManager.Tests
+{
+    public class DownloadManagerTests : IDisposable
+    {
+        private readonly byte[] _content = Enumerable.Range(0, 300_000).Select(i => (byte)(i * 7)).ToArray();
+        private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
+        private readonly TestServer _server;
+        private readonly IDownloadManager _manager = new ServiceCollection().AddDownloadManager().BuildServiceProvider().GetRequiredService<IDownloadManager>();
+        private readonly TaskCompletionSource<ProgressEventArgs> _completed = new();
+        private readonly List<ProgressEventArgs> _progress = new();
+
+        public DownloadManagerTests()
+        {
+            _server = new TestServer(_content);
+            _manager.DownloadCompleted += (sender, e) => _completed.TrySetResult(e);
+            _manager.OnProgressChange += (sender, e) => { lock (_progress) _progress.Add(e); };
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        private static Task<ProgressEventArgs> Result(TaskCompletionSource<ProgressEventArgs> completed) => completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        [Fact]
+        public async Task DownloadsToPathWithProgress()
+        {
+            string destination = Path.Combine(_folder, "file.bin");
+            _manager.DownLoad(_server.Url("file.bin"), destination, null);
+
+            Assert.Equal(EDownloadStatus.Completed, (await Result(_completed)).Status);
+            Assert.Equal(_content, File.ReadAllBytes(destination));
+            Assert.Contains(_progress, p => p.Status == EDownloadStatus.InProgress && p.ProgressPercentage == 100 && p.TotalBytes == _content.Length);
+        }
+
+        [Fact]
+        public async Task TempBaseLocationTakesBareFileNameOnly()
+        {
+            string name = $"dm-test-{Guid.NewGuid():N}.bin";
+            _manager.DownLoad(_server.Url(name), EBaseLocation.Temp, name, null);
+            Assert.Equal(EDownloadStatus.Completed, (await Result(_completed)).Status);
+            Assert.Equal(_content, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), name)));
+            File.Delete(Path.Combine(Path.GetTempPath(), name));
+
+            IDownloadManager manager = new ServiceCollection().AddDownloadManager().BuildServiceProvider().GetRequiredService<IDownloadManager>();
+            ProgressEventArgs error = null;
+            manager.DownloadCompleted += (sender, e) => error = e;
+            manager.DownLoad(_server.Url(name), EBaseLocation.Temp, Path.Combine("sub", name), null);
+            Assert.Equal(EDownloadStatus.Error, error.Status);
+        }
+
+        [Fact]
+        public async Task CancelledDownloadResumesWithRange()
+        {
+            string destination = Path.Combine(_folder, "file.bin");
+            _server.DelayMilliseconds = 20;
+            _manager.OnProgressChange += (sender, e) => _manager.CancelDownload();
+            _manager.DownLoad(_server.Url("file.bin"), destination, null, true);
+            Assert.Equal(EDownloadStatus.Cancelled, (await Result(_completed)).Status);
+            Assert.True(File.Exists(destination + ".partial"));
+            Assert.False(File.Exists(destination));
+
+            _server.DelayMilliseconds = 0;
+            IDownloadManager manager = new ServiceCollection().AddDownloadManager().BuildServiceProvider().GetRequiredService<IDownloadManager>();
+            TaskCompletionSource<ProgressEventArgs> completed = new();
+            manager.DownloadCompleted += (sender, e) => completed.TrySetResult(e);
+            manager.DownLoad(_server.Url("file.bin"), destination, null, true);
+
+            Assert.Equal(EDownloadStatus.Completed, (await Result(completed)).Status);
+            Assert.Matches(@"^bytes=[1-9]\d*-$", Assert.Single(_server.RangeHeaders));
+            Assert.Equal(_content, File.ReadAllBytes(destination));
+            Assert.False(File.Exists(destination + ".partial"));
+        }
+
+        [Fact]
+        public async Task DownloadsThroughProxy()
+        {
+            string destination = Path.Combine(_folder, "file.bin");
+            string url = $"http://127.0.0.1:{TestServer.FreePort()}/file.bin";
+            _manager.DownLoad(url, destination, new WebProxy(_server.Url("")));
+
+            Assert.Equal(EDownloadStatus.Completed, (await Result(_completed)).Status);
+            Assert.Equal(_content, File.ReadAllBytes(destination));
+        }
+
+        [Theory]
+        [InlineData("torritix test signer", EDownloadStatus.Completed)]
+        [InlineData("Another Signer", EDownloadStatus.Error)]
+        public async Task ChecksSignerOfDownloadedFile(string signer, EDownloadStatus status)
+        {
+            using TestServer server = new(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "signed.dll")));
+            string destination = Path.Combine(_folder, "signed.dll");
+            _manager.DownLoad(server.Url("signed.dll"), destination, null, false, new List<string> { signer });
+
+            Assert.Equal(status, (await Result(_completed)).Status);
+            Assert.Equal(status == EDownloadStatus.Completed, File.Exists(destination));
+        }
+
+        [Fact]
+        public async Task MissingFileGivesError()
+        {
+            string destination = Path.Combine(_folder, "missing");
+            _manager.DownLoad(_server.Url("missing"), destination, null);
+
+            Assert.Equal(EDownloadStatus.Error, (await Result(_completed)).Status);
+            Assert.False(File.Exists(destination));
+        }
+    }
+}
