@@ -9,14 +9,14 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
         private readonly byte[] _content = Enumerable.Range(0, 300_000).Select(i => (byte)(i * 7)).ToArray();
         private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
         private readonly TestServer _server;
-        private readonly IDownloadManager _manager = new ServiceCollection().AddDownloadManager().BuildServiceProvider().GetRequiredService<IDownloadManager>();
-        private readonly TaskCompletionSource<ProgressEventArgs> _completed = new();
+        private readonly IDownloadManager _manager;
+        private readonly Task<ProgressEventArgs> _completed;
         private readonly List<ProgressEventArgs> _progress = new();
 
         public DownloadManagerTests()
         {
             _server = new TestServer(_content);
-            _manager.DownloadCompleted += (sender, e) => _completed.TrySetResult(e);
+            _manager = NewManager(out _completed);
             _manager.OnProgressChange += (sender, e) => { lock (_progress) _progress.Add(e); };
         }
 
@@ -26,7 +26,17 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
             Directory.Delete(_folder, true);
         }
 
-        private static Task<ProgressEventArgs> Result(TaskCompletionSource<ProgressEventArgs> completed) => completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        /// <summary>
+        /// A manager as a host resolves it, and its DownloadCompleted event as a task.
+        /// </summary>
+        private static IDownloadManager NewManager(out Task<ProgressEventArgs> completed)
+        {
+            IDownloadManager manager = new ServiceCollection().AddDownloadManager().BuildServiceProvider().GetRequiredService<IDownloadManager>();
+            TaskCompletionSource<ProgressEventArgs> source = new();
+            manager.DownloadCompleted += (sender, e) => source.TrySetResult(e);
+            completed = source.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            return manager;
+        }
 
         [Fact]
         public async Task DownloadsToPathWithProgress()
@@ -34,7 +44,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
             string destination = Path.Combine(_folder, "file.bin");
             _manager.DownLoad(_server.Url("file.bin"), destination, null);
 
-            Assert.Equal(EDownloadStatus.Completed, (await Result(_completed)).Status);
+            Assert.Equal(EDownloadStatus.Completed, (await _completed).Status);
             Assert.Equal(_content, File.ReadAllBytes(destination));
             Assert.Contains(_progress, p => p.Status == EDownloadStatus.InProgress && p.ProgressPercentage == 100 && p.TotalBytes == _content.Length);
         }
@@ -44,15 +54,13 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
         {
             string name = $"dm-test-{Guid.NewGuid():N}.bin";
             _manager.DownLoad(_server.Url(name), EBaseLocation.Temp, name, null);
-            Assert.Equal(EDownloadStatus.Completed, (await Result(_completed)).Status);
+            Assert.Equal(EDownloadStatus.Completed, (await _completed).Status);
             Assert.Equal(_content, File.ReadAllBytes(Path.Combine(Path.GetTempPath(), name)));
             File.Delete(Path.Combine(Path.GetTempPath(), name));
 
-            IDownloadManager manager = new ServiceCollection().AddDownloadManager().BuildServiceProvider().GetRequiredService<IDownloadManager>();
-            ProgressEventArgs error = null;
-            manager.DownloadCompleted += (sender, e) => error = e;
+            IDownloadManager manager = NewManager(out Task<ProgressEventArgs> error);
             manager.DownLoad(_server.Url(name), EBaseLocation.Temp, Path.Combine("sub", name), null);
-            Assert.Equal(EDownloadStatus.Error, error.Status);
+            Assert.Equal(EDownloadStatus.Error, (await error).Status);
         }
 
         [Fact]
@@ -62,17 +70,15 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
             _server.DelayMilliseconds = 20;
             _manager.OnProgressChange += (sender, e) => _manager.CancelDownload();
             _manager.DownLoad(_server.Url("file.bin"), destination, null, true);
-            Assert.Equal(EDownloadStatus.Cancelled, (await Result(_completed)).Status);
+            Assert.Equal(EDownloadStatus.Cancelled, (await _completed).Status);
             Assert.True(File.Exists(destination + ".partial"));
             Assert.False(File.Exists(destination));
 
             _server.DelayMilliseconds = 0;
-            IDownloadManager manager = new ServiceCollection().AddDownloadManager().BuildServiceProvider().GetRequiredService<IDownloadManager>();
-            TaskCompletionSource<ProgressEventArgs> completed = new();
-            manager.DownloadCompleted += (sender, e) => completed.TrySetResult(e);
+            IDownloadManager manager = NewManager(out Task<ProgressEventArgs> completed);
             manager.DownLoad(_server.Url("file.bin"), destination, null, true);
 
-            Assert.Equal(EDownloadStatus.Completed, (await Result(completed)).Status);
+            Assert.Equal(EDownloadStatus.Completed, (await completed).Status);
             Assert.Matches(@"^bytes=[1-9]\d*-$", Assert.Single(_server.RangeHeaders));
             Assert.Equal(_content, File.ReadAllBytes(destination));
             Assert.False(File.Exists(destination + ".partial"));
@@ -85,7 +91,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
             string url = $"http://127.0.0.1:{TestServer.FreePort()}/file.bin";
             _manager.DownLoad(url, destination, new WebProxy(_server.Url("")));
 
-            Assert.Equal(EDownloadStatus.Completed, (await Result(_completed)).Status);
+            Assert.Equal(EDownloadStatus.Completed, (await _completed).Status);
             Assert.Equal(_content, File.ReadAllBytes(destination));
         }
 
@@ -98,7 +104,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
             string destination = Path.Combine(_folder, "signed.dll");
             _manager.DownLoad(server.Url("signed.dll"), destination, null, false, new List<string> { signer });
 
-            Assert.Equal(status, (await Result(_completed)).Status);
+            Assert.Equal(status, (await _completed).Status);
             Assert.Equal(status == EDownloadStatus.Completed, File.Exists(destination));
         }
 
@@ -108,7 +114,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
             string destination = Path.Combine(_folder, "missing");
             _manager.DownLoad(_server.Url("missing"), destination, null);
 
-            Assert.Equal(EDownloadStatus.Error, (await Result(_completed)).Status);
+            Assert.Equal(EDownloadStatus.Error, (await _completed).Status);
             Assert.False(File.Exists(destination));
         }
     }
