@@ -25,9 +25,9 @@ namespace Torritix.SupportAssist.Client.DownloadManager
                 // zipped as one unit.
                 string miniFileLocation = Path.GetDirectoryName(metadata.ChunkLocation);
 
-                // OpenOrCreate does not truncate, so if an older metadata file is longer its
-                // trailing bytes remain after the new XML.
-                using (FileStream fs = new(Path.Combine(miniFileLocation, Path.GetFileNameWithoutExtension(metadata.FileName) + ".metadata"), FileMode.OpenOrCreate, FileAccess.Write))
+                // Create truncates an older metadata file restored by a resume, so no stale bytes
+                // follow the new XML.
+                using (FileStream fs = new(Path.Combine(miniFileLocation, Path.GetFileNameWithoutExtension(metadata.FileName) + ".metadata"), FileMode.Create, FileAccess.Write))
 
                 {
                     byte[] data = Encoding.UTF8.GetBytes(xmlMetaData);

@@ -32,6 +32,10 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
             Assert.Equal(ResumeSupport.Supported, metadata.SupportsResume);
             Assert.Equal("first bytes", File.ReadAllText(metadata.ChunkLocation));
             Assert.False(File.Exists(partialFile));
+
+            metadata.CurrentSize = 5;
+            Assert.True(_manager.CreatePartialFile(metadata, Path.Combine(_folder, "download")));
+            Assert.Equal(5, _manager.ExtractPartialFile("setup.exe", Url, 100, partialFile)?.CurrentSize);
         }
 
         [Theory]
