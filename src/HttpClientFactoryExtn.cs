@@ -53,7 +53,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager
                 HttpClientHandler clientHandler = new()
                 {
                     Proxy = proxy,
-                    UseProxy = proxy != WebRequest.DefaultWebProxy
+                    UseProxy = proxy != null && proxy != WebRequest.DefaultWebProxy
                 };
                 Client = new HttpClient(clientHandler);
                 return Client;

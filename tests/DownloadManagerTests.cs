@@ -95,6 +95,22 @@ namespace Torritix.SupportAssist.Client.DownloadManager.Tests
             Assert.Equal(_content, File.ReadAllBytes(destination));
         }
 
+        [Fact]
+        public async Task LegacyFactoryGoesDirectWithNullProxy()
+        {
+            IWebProxy systemProxy = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new WebProxy(_server.Url(""));
+            try
+            {
+                HttpClient client = new LegacyHttpClientFactory().CreateClient(null);
+                await Assert.ThrowsAsync<HttpRequestException>(() => client.GetAsync($"http://127.0.0.1:{TestServer.FreePort()}/file.bin"));
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = systemProxy;
+            }
+        }
+
         [Theory]
         [InlineData("torritix test signer", EDownloadStatus.Completed)]
         [InlineData("Another Signer", EDownloadStatus.Error)]
