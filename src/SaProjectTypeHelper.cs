@@ -33,9 +33,9 @@ namespace Torritix.SupportAssist.Client.DownloadManager
             catch (Exception ex)
             {
                 logger.Error("Exception occurred while generating hash tag for ServiceTag " + ex.Message);
+                serviceTag = string.Empty;
             }
 
-            // If the derivation throws, the raw service tag is returned, not an empty string.
             return serviceTag;
         }
     }
