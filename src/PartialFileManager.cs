@@ -23,11 +23,11 @@ namespace Torritix.SupportAssist.Client.DownloadManager
                 }
                 // The metadata is written beside the chunk data so the whole chunk folder can be
                 // zipped as one unit.
-                string miniFileLocation = Path.GetDirectoryName(metadata.ChunkLocation);
+                string chunkFolder = Path.GetDirectoryName(metadata.ChunkLocation);
 
                 // Create truncates an older metadata file restored by a resume, so no stale bytes
                 // follow the new XML.
-                using (FileStream fs = new(Path.Combine(miniFileLocation, Path.GetFileNameWithoutExtension(metadata.FileName) + ".metadata"), FileMode.Create, FileAccess.Write))
+                using (FileStream fs = new(Path.Combine(chunkFolder, Path.GetFileNameWithoutExtension(metadata.FileName) + ".metadata"), FileMode.Create, FileAccess.Write))
 
                 {
                     byte[] data = Encoding.UTF8.GetBytes(xmlMetaData);
@@ -41,10 +41,10 @@ namespace Torritix.SupportAssist.Client.DownloadManager
                 {
                     File.Delete(partialFile);
                 }
-                ZipUtility.CompressDirectory(miniFileLocation, partialFile);
+                ZipUtility.CompressDirectory(chunkFolder, partialFile);
                 // The chunk folder is deleted only after compression succeeded; on failure it
                 // stays on disk and false is returned.
-                Directory.Delete(miniFileLocation, true);
+                Directory.Delete(chunkFolder, true);
                 logger.Info("Partial file generated");
                 status = true;
             }
@@ -70,9 +70,9 @@ namespace Torritix.SupportAssist.Client.DownloadManager
                 // matching the name written on create.
                 var metaDataFileName = Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(partialFileLocation)) + ".metadata";
 
-                var partialFileData = ZipUtility.ExtractFileContentFromZip(partialFileLocation, metaDataFileName);
+                var metadataXml = ZipUtility.ExtractFileContentFromZip(partialFileLocation, metaDataFileName);
 
-                if (!partialFileData.ToString().TryXmlDeserialize(out PartialMetadata metaData))
+                if (!metadataXml.TryXmlDeserialize(out PartialMetadata metaData))
                 {
                     logger.Error($"Error While Deserializing the MetaData for File Name: {fileName}");
                     return null;
