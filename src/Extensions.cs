@@ -79,9 +79,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager
         {
             // Proxy is switched off, so requests go direct even when a system proxy is configured.
             return new HttpClientHandler
-
             {
-
                 ServerCertificateCustomValidationCallback = (sender, certificate, chain, sslPolicyErrors) => serviceProvider.GetService<ICertificateUtility>()?.ValidateUrlCertificate(certificate, sslPolicyErrors) ?? false,
                 UseProxy = false,
                 Proxy = null

@@ -28,7 +28,6 @@ namespace Torritix.SupportAssist.Client.DownloadManager
                 // Create truncates an older metadata file restored by a resume, so no stale bytes
                 // follow the new XML.
                 using (FileStream fs = new(Path.Combine(chunkFolder, Path.GetFileNameWithoutExtension(metadata.FileName) + ".metadata"), FileMode.Create, FileAccess.Write))
-
                 {
                     byte[] data = Encoding.UTF8.GetBytes(xmlMetaData);
                     fs.Write(data, 0, data.Length);
