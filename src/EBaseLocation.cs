@@ -1,17 +1,17 @@
 namespace Torritix.SupportAssist.Client.DownloadManager
 {
     /// <summary>
-    /// Providess default paths where file can be saved.
+    /// Provides default paths where file can be saved.
     /// </summary>
     public enum EBaseLocation
     {
         /// <summary>
-        /// Temporary downaload location.
+        /// Temporary download location.
         /// </summary>
         Temp = 1,
 
         /// <summary>
-        /// Downnload file to requred path.
+        /// Download file to required path.
         /// </summary>
         ProgramData
     }

@@ -54,7 +54,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager
         }
 
         /// <summary>
-        /// This creates a new HttpCLientHandler object with with proxy set in it.
+        /// This creates a new HttpClientHandler object with proxy set in it.
         /// </summary>
         /// <param name="serviceProvider">Will have access to all the services.</param>
         /// <returns>New object of HttpClientHandler.</returns>
@@ -71,7 +71,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager
         }
 
         /// <summary>
-        /// This creates a new HttpCLientHandler object without proxy set in it.
+        /// This creates a new HttpClientHandler object without proxy set in it.
         /// </summary>
         /// <param name="serviceProvider">Will have access to all the services.</param>
         /// <returns>New object of HttpClientHandler.</returns>

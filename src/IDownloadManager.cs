@@ -26,7 +26,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager
         /// <param name="outputFile">Output file name, ex: test.zip This should not contain any folder or drive mentions in the file name path</param>
         /// <param name="proxy">Download file via Proxy information.</param>
         /// <param name="canResume">Allow resumable download.</param>
-        /// <param name="certificateSubjectList">List of allowed certficate sign subject names.</param>
+        /// <param name="certificateSubjectList">List of allowed certificate sign subject names.</param>
         void DownLoad(string url, EBaseLocation baseLocation, string outputFile, IWebProxy proxy, bool canResume = false, List<string> certificateSubjectList = null);
 
         /// <summary>

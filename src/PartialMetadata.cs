@@ -46,7 +46,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager
     }
 
     /// <summary>
-    /// Provides possibles values of resume support on the server for a file.
+    /// Provides possible values of resume support on the server for a file.
     /// </summary>
     public enum ResumeSupport
     {
